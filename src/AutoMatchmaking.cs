@@ -29,6 +29,15 @@ public class AutoMatchmaking : MonoBehaviourPunCallbacks
 
     RoomOptions roomOptions = new RoomOptions { IsVisible = true, IsOpen = true };
 
+    void Start()
+    {
+        // Nothing else connects; coming back from a game after Disconnect connects again.
+        if (!PhotonNetwork.IsConnected)
+        {
+            PhotonNetwork.ConnectUsingSettings();
+        }
+    }
+
     public override void OnConnectedToMaster()
     {
         // Lets the master's LoadLevel move every client in the room to the game scene.
