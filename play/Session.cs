@@ -154,6 +154,8 @@ public class Session
                 case TMPro.TextMeshPro tmp: parts.Add(Quote(tmp.text)); break;
                 case InputField input: parts.Add("[" + input.text + "]"); break;
                 case Slider slider: parts.Add(slider.value.ToString("0.##", CultureInfo.InvariantCulture) + "/" + slider.maxValue.ToString("0.##", CultureInfo.InvariantCulture)); break;
+                case RectTransform rect: parts.Add("at " + rect.anchoredPosition); break;
+                case ParticleSystem particles when particles.isPlaying: parts.Add("(playing)"); break;
                 case Toggle toggle: parts.Add(toggle.isOn ? "(on)" : "(off)"); break;
                 case Image image when image.color != Color.white: parts.Add(Tint(image.color).Trim()); break;
             }

@@ -243,9 +243,8 @@ public class GameSetupView : MonoBehaviourPun, IPunObservable
     {
 
         // Wraps tempRound into the spawn point range by repeated subtraction through Repeat, e.g.
-        // with 4 points 9 becomes 5, then 1. A value equal to the count is left as is and then
-        // skipped by the bounds check in SpawnWave.
-        if (tempRound > enemySpawnPoints.path_objs.Count)
+        // with 4 points 9 becomes 5, then 1, and 4 becomes 0.
+        if (tempRound >= enemySpawnPoints.path_objs.Count)
         {
             tempRound -= enemySpawnPoints.path_objs.Count;
         }

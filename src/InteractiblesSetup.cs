@@ -49,8 +49,8 @@ public class InteractiblesSetup : MonoBehaviour
 
     private void RetryHealth(GameObject spawnPoints, int requestedIndex)
     {
-        // Wraps at the last index, e.g. with 5 points a request for 4 becomes 0.
-        if (requestedIndex >= spawnPoints.GetComponent<Path_Manager>().path_objs.Count - 1)
+        // Wraps past the last index, e.g. with 5 points a request for 5 becomes 0.
+        if (requestedIndex >= spawnPoints.GetComponent<Path_Manager>().path_objs.Count)
         {
             requestedIndex = 0;
             randomIndex = 0;
