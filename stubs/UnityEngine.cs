@@ -49,11 +49,11 @@ namespace UnityEngine
             var map = new Dictionary<object, object>();
             var copy = CloneObject(source, map);
             copy.name = source.name + "(Clone)";
-            if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
             foreach (var pair in map)
             {
-                if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
+                if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
             }
+            if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
             setup?.Invoke(copy);
             if (copy.world != null && copy.activeInHierarchy) copy.world.AwakeAll(copy);
             return (T)map[original];
@@ -68,8 +68,6 @@ namespace UnityEngine
             {
                 map[c] = c is Transform ? copy.AddComponent(c.GetType()) : copy.AddComponentRaw(c.GetType());
             }
-            copy.transform.localPosition = source.transform.localPosition;
-            copy.transform.rotation = source.transform.rotation;
             foreach (var child in source.transform.children)
             {
                 var childCopy = CloneObject(child.gameObject, map);
