@@ -214,12 +214,12 @@ namespace Photon.Pun
 
         internal PhotonView Find(int viewId) { return views.TryGetValue(viewId, out var v) && v != null ? v : null; }
 
-        /// <summary>Every 5th frame the owner of each view writes its observables; the others read them.</summary>
+        /// <summary>Every 5th frame the owner of each view in play writes its observables; the others read them.</summary>
         void Serialize()
         {
             if (room == null || world.frameCount % 5 != 0) return;
             var info = new PhotonMessageInfo { Sender = local };
-            foreach (var view in views.Values.Where(v => v != null && v.IsMine && v.gameObject.activeInHierarchy).ToList())
+            foreach (var view in views.Values.Where(v => v != null && v.IsMine && v.Started).ToList())
             {
                 var data = new List<object>();
                 var writer = new PhotonStream(data, true);
@@ -415,6 +415,9 @@ namespace Photon.Pun
         public Player Owner { get { return PhotonNetwork.PlayerList.FirstOrDefault(p => p.ActorNumber == (OwnerActorNr == 0 ? Client.room?.MasterClientId : OwnerActorNr)); } }
 
         public static PhotonView Find(int viewID) { return PhotonClient.Of(World.Current).Find(viewID); }
+
+        /// <summary>Its object is in play: active, and its scripts have had Start.</summary>
+        internal bool Started { get { return gameObject.activeInHierarchy && gameObject.components.OfType<MonoBehaviour>().All(m => m.started || !m.enabled); } }
 
         internal IEnumerable<IPunObservable> Observed() { return gameObject.components.OfType<IPunObservable>().ToList(); }
 
