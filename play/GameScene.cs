@@ -217,7 +217,7 @@ public static class GameScene
         var waves = Obj("WaveManager");
         waves.AddComponent<PhotonView>().ViewID = 1;
         var view = waves.AddComponent<GameSetupView>();
-        waves.AddComponent<Rigidbody>().isKinematic = true;
+        waves.AddComponent<Rigidbody>();
         Trigger<BoxCollider>(Obj("StartWaveTrigger", waves, 0, 0, -6)).size = new Vector3(2, 2, 2);
         view.enemySpawnPoints = Points("EnemySpawn", null, -12, -12, 12, -12, 12, 12, -12, 12);
         view.Set("enemyPrefab_1", Enemy);
@@ -267,7 +267,7 @@ public static class GameScene
         {
             var wall = Obj("Wall", walls, x, 0, z, tag: "Collider");
             wall.AddComponent<BoxCollider>().size = new Vector3(width, 2, depth);
-            wall.AddComponent<Rigidbody>().isKinematic = true;
+            wall.AddComponent<Rigidbody>();
         }
 
         var spot = Obj("TurretSpot", null, -4, 0, -6);

@@ -28,8 +28,6 @@ namespace Photon.Realtime
     {
         public int ActorNumber { get; internal set; }
         public string NickName { get; set; } = "";
-        public bool IsLocal { get { return Pun.PhotonNetwork.LocalPlayer == this; } }
-        public override string ToString() { return "#" + ActorNumber.ToString("00") + " '" + NickName + "'"; }
     }
 
     public class RoomInfo
@@ -48,7 +46,6 @@ namespace Photon.Realtime
         internal readonly List<Pun.SpawnEvent> cache = new List<Pun.SpawnEvent>();
         internal int level = -1, lastActor;
         public int MasterClientId { get; internal set; }
-        public Dictionary<int, Player> Players { get { return members.ToDictionary(m => m.local.ActorNumber, m => m.local); } }
     }
 
     public class RoomOptions
@@ -63,7 +60,7 @@ namespace Photon.Realtime
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient }
+    public enum RpcTarget { All, MasterClient }
 
     [AttributeUsage(AttributeTargets.Method)] public class PunRPC : Attribute { }
 
@@ -369,8 +366,6 @@ namespace Photon.Pun
             return c.Spawn(e);
         }
 
-        public static void Destroy(GameObject target) { Destroy(target.GetComponent<PhotonView>()); }
-
         /// <summary>Only the owner or the master may remove a networked object; it goes everywhere.</summary>
         public static void Destroy(PhotonView targetView)
         {
@@ -411,8 +406,6 @@ namespace Photon.Pun
                 return c.room != null && (OwnerActorNr == 0 ? c.IsMaster : OwnerActorNr == c.local.ActorNumber);
             }
         }
-
-        public Player Owner { get { return PhotonNetwork.PlayerList.FirstOrDefault(p => p.ActorNumber == (OwnerActorNr == 0 ? Client.room?.MasterClientId : OwnerActorNr)); } }
 
         public static PhotonView Find(int viewID) { return PhotonClient.Of(World.Current).Find(viewID); }
 

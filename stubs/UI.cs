@@ -40,10 +40,7 @@ namespace UnityEngine.UI
 
     public class Image : Graphic { }
 
-    public class Selectable : Behaviour
-    {
-        public bool interactable = true;
-    }
+    public class Selectable : Behaviour { }
 
     public class Button : Selectable
     {
@@ -91,11 +88,6 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public int buildIndex;
-    }
-
     public static class SceneManager
     {
         /// <summary>The build's scenes by index: each builds its objects into the world it is given.</summary>
@@ -103,7 +95,6 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>Takes effect at the end of the frame: all but DontDestroyOnLoad objects go.</summary>
         public static void LoadScene(int sceneBuildIndex) { World.Current.LoadScene(sceneBuildIndex); }
-        public static Scene GetActiveScene() { return new Scene { buildIndex = World.Current.sceneIndex }; }
     }
 }
 

@@ -61,7 +61,7 @@ namespace UnityEngine
 
         static GameObject CloneObject(GameObject source, Dictionary<object, object> map)
         {
-            var copy = new GameObject(source.name) { tag = source.tag, layer = source.layer };
+            var copy = new GameObject(source.name) { tag = source.tag };
             copy.active = source.active;
             map[source] = copy;
             foreach (var c in source.components)
@@ -130,7 +130,6 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         public string tag = "Untagged";
-        public int layer;
         [NonSerialized] internal bool active = true;
         [NonSerialized] internal bool keepOnLoad;
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
@@ -185,7 +184,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-        public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
 
         /// <summary>Searches this object and all its descendants, active or not.</summary>
         public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
@@ -309,8 +307,6 @@ namespace UnityEngine
             var w = gameObject.world;
             w.invokes.Add(new World.Invocation { owner = this, method = methodName, due = w.time + time, repeat = repeatRate });
         }
-
-        public void CancelInvoke() { gameObject.world.invokes.RemoveAll(i => i.owner == this); }
     }
 
     public class Coroutine
@@ -331,13 +327,11 @@ namespace UnityEngine
     {
         public const float fixedDeltaTime = 0.02f;
         public static float deltaTime { get { return fixedDeltaTime; } }
-        public static float time { get { return World.Current?.time ?? 0f; } }
     }
 
     public static class Debug
     {
         public static void Log(object message) { World.Print(message?.ToString() ?? "Null"); }
-        public static void LogWarning(object message) { Log(message); }
         public static void LogError(object message) { Log(message); }
     }
 
@@ -349,7 +343,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) { Prefs[key] = value; }
         public static int GetInt(string key, int defaultValue = 0) { return Prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
         public static void SetInt(string key, int value) { Prefs[key] = value; }
-        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
         // Unity flushes to disk here; this stand-in keeps prefs in memory only, so there is nothing to write.
         public static void Save() { }
     }
@@ -359,7 +352,6 @@ namespace UnityEngine
     {
         public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
         public static T Load<T>(string path) where T : Object { return Prefabs.TryGetValue(path, out var go) ? go as T : null; }
-        public static Object Load(string path) { return Load<GameObject>(path); }
     }
 
     public static class Random
@@ -372,7 +364,6 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public bool isKinematic;
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public void MovePosition(Vector3 target) { transform.position = target; }
     }
@@ -405,9 +396,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
         public void SetTrigger(string name) { parameters[name] = true; }
-        public void ResetTrigger(string name) { parameters[name] = false; }
-        public bool GetBool(string name) { return parameters.TryGetValue(name, out var v) && v is bool b && b; }
-        public float GetFloat(string name) { return parameters.TryGetValue(name, out var v) && v is float f ? f : 0f; }
     }
 
     /// <summary>Keeps its playing state; a non-looping system stops after duration seconds.</summary>

@@ -174,6 +174,7 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A pair where one is a trigger and, as in Unity, one has a Rigidbody (its own or an ancestor's).</summary>
         void Triggers()
         {
             var colliders = ActiveObjects().SelectMany(g => g.components).OfType<Collider>().Where(c => c.enabled).ToList();
