@@ -196,13 +196,19 @@ public class GameTests : Players
         Play(s, "wait 2");
         Assert.InRange(Bar() - first, 0.35f, 0.45f);
         Play(s, "wait 2.2");
+        Wave(s, 1, false, 1, 0, 0, 0);
+    }
+
+    /// <summary>Both worlds show wave n, the bar or not, and these enemies by spawn point.</summary>
+    void Wave(Session s, int n, bool bar, params int[] enemies)
+    {
         foreach (var w in Both)
         {
             var hud = Screen(s, w + " show HUD");
-            Assert.Contains("WaveCounter \"1\"", hud);
-            Assert.Contains("WaveNumber \"1\"", hud);
-            Assert.DoesNotContain("NextWaveBar", hud);
-            Assert.Equal(new[] { 1, 0, 0, 0 }, In(s, w, AtSpawnPoints));
+            Assert.Contains($"WaveCounter \"{n}\"", hud);
+            Assert.Contains($"WaveNumber \"{n}\"", hud);
+            Assert.Equal(bar, hud.Contains("NextWaveBar"));
+            Assert.Equal(enemies, In(s, w, AtSpawnPoints));
         }
     }
 
@@ -212,15 +218,8 @@ public class GameTests : Players
         var s = Game();
         In(s, "bob", () => Waves.currentWave = 4);
         Play(s, "bob touch 150 150; bob drag 150 250; wait 1; bob release; wait 0.2");
-        foreach (var w in Both)
-        {
-            var hud = Screen(s, w + " show HUD");
-            Assert.Contains("WaveCounter \"5\"", hud);
-            Assert.Contains("WaveNumber \"5\"", hud);
-            Assert.Contains("NextWaveBar", hud);
-            Assert.Equal(new[] { 2, 1, 1, 1 }, In(s, w, AtSpawnPoints));
-            Assert.Equal(4, In(s, w, () => PlayerPrefs.GetInt("Highscore")));
-        }
+        Wave(s, 5, true, 2, 1, 1, 1);
+        Assert.All(Both, w => Assert.Equal(4, In(s, w, () => PlayerPrefs.GetInt("Highscore"))));
     }
 
     [Fact]
