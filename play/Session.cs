@@ -169,11 +169,15 @@ public class Session
 
     static string Quote(string s) { return "\"" + s + "\""; }
 
+    static readonly Dictionary<string, Color> ColorNames = new Dictionary<string, Color>
+    {
+        { "red", Color.red }, { "green", Color.green }, { "blue", Color.blue }, { "yellow", Color.yellow }, { "gray", Color.gray }, { "black", Color.black }
+    };
+
     static string Tint(Color c)
     {
         if (c == Color.white) return "";
-        var names = new Dictionary<string, Color> { { "red", Color.red }, { "green", Color.green }, { "blue", Color.blue }, { "yellow", Color.yellow }, { "gray", Color.gray }, { "black", Color.black } };
-        var named = names.FirstOrDefault(n => n.Value == c).Key;
+        var named = ColorNames.FirstOrDefault(n => n.Value == c).Key;
         return " (" + (named ?? c.ToString()) + ")";
     }
 }

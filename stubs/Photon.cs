@@ -211,6 +211,9 @@ namespace Photon.Pun
 
         internal PhotonView Find(int viewId) { return views.TryGetValue(viewId, out var v) && v != null ? v : null; }
 
+        /// <summary>Queues an act on this client's copy of a view, skipped when the copy is gone.</summary>
+        internal void ToView(int viewId, Action<PhotonView> act) { Post(() => { var v = Find(viewId); if (v != null) act(v); }); }
+
         /// <summary>Every 5th frame the owner of each view in play writes its observables; the others read them.</summary>
         void Serialize()
         {
@@ -224,10 +227,8 @@ namespace Photon.Pun
                 int id = view.ViewID;
                 foreach (var m in Others)
                 {
-                    m.Post(() =>
+                    m.ToView(id, copy =>
                     {
-                        var copy = m.Find(id);
-                        if (copy == null) return;
                         var reader = new PhotonStream(data, false);
                         foreach (var o in copy.Observed()) m.world.Call(() => o.OnPhotonSerializeView(reader, info));
                     });
@@ -379,7 +380,7 @@ namespace Photon.Pun
             int id = targetView.ViewID;
             c.room?.cache.RemoveAll(e => e.viewId == id);
             UnityEngine.Object.Destroy(targetView.gameObject);
-            foreach (var m in c.Others) m.Post(() => { var v = m.Find(id); if (v != null) UnityEngine.Object.Destroy(v.gameObject); });
+            foreach (var m in c.Others) m.ToView(id, v => UnityEngine.Object.Destroy(v.gameObject));
         }
     }
 
@@ -427,7 +428,7 @@ namespace Photon.Pun
             if (target == RpcTarget.All || (target == RpcTarget.MasterClient && c.IsMaster)) Execute(methodName, parameters);
             foreach (var m in c.Others.Where(m => target != RpcTarget.MasterClient || m.IsMaster))
             {
-                m.Post(() => m.Find(id)?.Execute(methodName, parameters));
+                m.ToView(id, v => v.Execute(methodName, parameters));
             }
         }
 

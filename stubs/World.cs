@@ -64,7 +64,7 @@ namespace UnityEngine
         }
 
         public IEnumerable<GameObject> ActiveObjects() { return objects.Where(g => g.activeInHierarchy); }
-        public IEnumerable<GameObject> Roots() { return objects.Where(g => g.transform.parent is null && !g.destroyed); }
+        public IEnumerable<GameObject> Roots() { return objects.Where(g => g.transform.parent is null); }
 
         public void LoadScene(int index) { pendingScene = index; }
 
@@ -74,10 +74,7 @@ namespace UnityEngine
             {
                 frameCount++;
                 BeforeFrame?.Invoke(this);
-                foreach (var c in Behaviours())
-                {
-                    if (!c.awoken) { c.awoken = true; Send(c, "Awake"); }
-                }
+                foreach (var c in Behaviours()) AwakeOnce(c);
                 foreach (var c in Behaviours().OfType<MonoBehaviour>())
                 {
                     if (!c.started && c.isActiveAndEnabled) { c.started = true; Send(c, "Start"); }
@@ -109,10 +106,12 @@ namespace UnityEngine
         /// <summary>Awake for every component of a clone or a scene object that is in place.</summary>
         internal void AwakeAll(GameObject root)
         {
-            foreach (var c in root.GetComponentsInChildren<Component>())
-            {
-                if (!c.awoken && c.gameObject.activeInHierarchy) { c.awoken = true; Send(c, "Awake"); }
-            }
+            foreach (var c in root.GetComponentsInChildren<Component>()) AwakeOnce(c);
+        }
+
+        void AwakeOnce(Component c)
+        {
+            if (!c.awoken && c.gameObject.activeInHierarchy) { c.awoken = true; Send(c, "Awake"); }
         }
 
         /// <summary>Finds a message by name, private ones and those of base classes too.</summary>
@@ -128,12 +127,10 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a message; an exception is printed, as Unity does, and the frame goes on.</summary>
-        internal bool Send(object target, string name, params object[] args)
+        internal void Send(object target, string name, params object[] args)
         {
             var method = FindMethod(target.GetType(), name);
-            if (method == null) return false;
-            Call(() => method.Invoke(target, method.GetParameters().Length == 0 ? null : args));
-            return true;
+            if (method != null) Call(() => method.Invoke(target, method.GetParameters().Length == 0 ? null : args));
         }
 
         public void Call(Action action)
@@ -178,13 +175,14 @@ namespace UnityEngine
         void Triggers()
         {
             var colliders = ActiveObjects().SelectMany(g => g.components).OfType<Collider>().Where(c => c.enabled).ToList();
+            var bodies = colliders.Select(c => c.attachedRigidbody != null).ToList();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
             {
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    if ((a.isTrigger || b.isTrigger) && (a.attachedRigidbody != null || b.attachedRigidbody != null) && Overlap(a, b))
+                    if ((a.isTrigger || b.isTrigger) && (bodies[i] || bodies[j]) && Overlap(a, b))
                     {
                         now.Add((a, b));
                     }

@@ -30,6 +30,16 @@ public class ShopTests : Players
     static Vector3[] Potions() => GameObject.FindGameObjectsWithTag("Potion").Select(p => p.transform.position).ToArray();
     bool Shows(Session s, string who, string what) => !Screen(s, $"{who} show {what}").StartsWith("?");
 
+    /// <summary>Bob walks to the gumball with 100 coins and buys a turret.</summary>
+    Session TurretBought()
+    {
+        var s = Game();
+        Walk(s, "bob", 0, 5.5f);
+        Coins(s, "bob", 100);
+        Play(s, "wait 0.1; bob click TurretCard");
+        return s;
+    }
+
     /// <summary>Runs 0.1 s at a time until the check holds, for at most the seconds given.</summary>
     static bool Within(Session s, float seconds, Func<bool> check)
     {
@@ -122,10 +132,8 @@ public class ShopTests : Players
     [Fact]
     public void TurretPlacement_PreviewFollowsSnappedAndStoppingPlacesForBoth()
     {
-        var s = Game();
-        Walk(s, "bob", 0, 5.5f);
-        Coins(s, "bob", 100);
-        Play(s, "wait 0.1; bob click TurretCard; wait 0.1");
+        var s = TurretBought();
+        Play(s, "wait 0.1");
         Assert.Equal(80, In(s, "bob", () => Me().playerCoins));
         Assert.False(Shows(s, "bob", "MechanicShop"));
         Assert.Contains("ValidMark", Screen(s, "bob show Grid"));
@@ -277,10 +285,7 @@ public class ShopTests : Players
     [Fact]
     public void Structure_IsInvalidOverAWallAndValidAgainAfterLeavingIt()
     {
-        var s = Game();
-        Walk(s, "bob", 0, 5.5f);
-        Coins(s, "bob", 100);
-        Play(s, "wait 0.1; bob click TurretCard");
+        var s = TurretBought();
         Walk(s, "bob", -7, -4.5f);
         Play(s, "wait 0.2");
         Assert.Equal(new Vector3(-7, 0, -1), In(s, "bob", Cell));
