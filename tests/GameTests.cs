@@ -161,9 +161,12 @@ public class GameTests : Players
         Do(s, "bob", () =>
         {
             Assert.InRange(Vector3.Distance(E(id).transform.position, GameObject.Find(Alice).transform.position), 1.4f, 1.5f);
-            Assert.Equal(health, Get<Entity>(Alice).Health);
             Assert.Equal(100, Get<Entity>(Bob).Health);
         });
+        // A player's health is decided in that player's own world, where the enemy, never moving
+        // there, first waits a full fire interval in range.
+        Play(s, "wait 1.1");
+        Assert.Equal(health, In(s, "alice", () => Get<Entity>(Alice).Health));
     }
 
     [Fact]
@@ -235,6 +238,19 @@ public class GameTests : Players
             Assert.Contains("GameOverText \"3 waves\"", Screen(s, w + " show GameOver"));
             Assert.Contains("? no joystick", Screen(s, w + " touch 150 150"));
         }
+    }
+
+    [Fact]
+    public void PlayerHealth_HitsInTheOwnersWorldShowInTheOther_ThenGameOverComesOnBoth()
+    {
+        var s = Game();
+        Do(s, "alice", () => Get<Entity>(Alice).ReceiveDamage(30));
+        Play(s, "wait 0.1");
+        Assert.Contains("HealthBar 70/100", Screen(s, "bob show " + Alice));
+        Do(s, "alice", () => Get<Entity>(Alice).Health = 0);
+        Do(s, "bob", () => Get<Entity>(Bob).Health = 0);
+        Play(s, "wait 0.2");
+        foreach (var w in Both) Assert.Contains("LeaveButton", Screen(s, w + " show GameOver"));
     }
 
     [Fact]
