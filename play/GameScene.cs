@@ -222,7 +222,6 @@ public static class GameScene
         view.enemySpawnPoints = Points("EnemySpawn", null, -12, -12, 12, -12, 12, 12, -12, 12);
         view.Set("enemyPrefab_1", Enemy);
         view.waveStartReady = true;
-        view.currentWave = 0;
         view.staticWaveIndicator = counter.gameObject;
         view.waveIndicator = banner;
         view.waveText = Label(banner, "WaveText", "").gameObject;

@@ -87,9 +87,9 @@ public class AutoMatchmaking : MonoBehaviourPunCallbacks
     }
 
     public void OnRoomSizeChanged(string sizeIn) {
-        // int.Parse throws on empty or non-numeric text. The value is later cast to byte, so sizes
+        // Empty or non-numeric text keeps the last size. The value is later cast to byte, so sizes
         // above 255 wrap.
-        roomSize = int.Parse(sizeIn);
+        if (int.TryParse(sizeIn, out int size)) { roomSize = size; }
     }
 
     public void SetRoomClassDefender() {

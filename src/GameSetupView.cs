@@ -37,7 +37,7 @@ public class GameSetupView : MonoBehaviourPun, IPunObservable
     [SerializeField]
     public bool waveStartReady;
     [SerializeField]
-    public int currentWave = -1;
+    public int currentWave = 0;
 
     [Space(10f)]
 
@@ -333,8 +333,8 @@ public class GameSetupView : MonoBehaviourPun, IPunObservable
     }
 
     /// <summary>
-    /// Returns the last matching "Player" object, or null when none matches. Every such object
-    /// needs a PhotonView.
+    /// Returns the last matching "Player" object, or null when none matches; of remote ones the last
+    /// living one, else the first. Every such object needs a PhotonView.
     /// </summary>
     GameObject FindLocalPlayer(bool findRemotePlayerInstead = false)
     {
@@ -351,7 +351,7 @@ public class GameSetupView : MonoBehaviourPun, IPunObservable
             }
             else
             {
-                if (findRemotePlayerInstead)
+                if (findRemotePlayerInstead && (tmp == null || g.GetComponent<PlayerController>().Alive))
                 {
                     tmp = g;
                 }

@@ -132,8 +132,8 @@ public class IngameShop : MonoBehaviour {
     }
 
      private void OnTriggerExit(Collider other) {
-        if(other.GetComponent<PhotonView>().IsMine) {
-            if(other.tag == "Player") {
+        if(other.tag == "Player") {
+            if(other.GetComponent<PhotonView>().IsMine) {
                 if(other.GetComponent<PlayerController>().playerClass == "Defender") {
                     defenderInRadius = false;
                     isAnyPlayerNearGumball = false;
@@ -154,7 +154,7 @@ public class IngameShop : MonoBehaviour {
                     localPlayer = player;
                 }
             } else {
-                if(findRemotePlayerInstead) {
+                if(findRemotePlayerInstead && (localPlayer == null || !player.GetComponent<PlayerController>().Alive)) {
                     localPlayer = player;
                 }
             }

@@ -35,7 +35,7 @@ public class InteractibleSpawner : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        if (PhotonNetwork.IsMasterClient)
+        if (PhotonNetwork.IsMasterClient && isActive)
         {
             if (other.tag == "Player")
             {

@@ -162,14 +162,14 @@ public class PlayerController : Entity
                     + spawnMargin, Quaternion.identity, 0);
                 
                 gridState = "Resetting";
-            }
-            else if (gridState == "Resetting")
-            {
-                mapGrid.activate = false;
                 StartCoroutine(Singleton<Coroutines>.Instance.Countdown(1f, () =>
                 {
                     gridState = "Idle";
                 }));
+            }
+            else if (gridState == "Resetting")
+            {
+                mapGrid.activate = false;
             }
         }
 

@@ -31,8 +31,8 @@ public class PotionSpawner : MonoBehaviour
     {
         // Marks the point occupied before instantiating so the next AttemptSpawn skips it.
         spawned = true;
-        // Only "Health" sets prefab; any other type reuses whatever prefab was set before.
         if (type == "Health") { prefab = HealthPrefab.name; }
+        else if (type == "Speed") { prefab = SpeedPrefab.name; }
 
         currentPotion = PhotonNetwork.Instantiate(Path.Combine("PhotonPotionPrefabs", prefab), transform.position, Quaternion.identity);
         // Expects the InteractiblesSetup two levels above this spawner.

@@ -73,7 +73,7 @@ public class Revive : MonoBehaviour {
                     localPlayer = player;
                 }
             } else {
-                if(findRemotePlayerInstead) {
+                if(findRemotePlayerInstead && !player.GetComponent<PlayerController>().Alive) {
                     localPlayer = player;
                 }
             }

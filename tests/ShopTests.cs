@@ -142,9 +142,12 @@ public class ShopTests : Players
         Walk(s, "bob", 0, -2);
         Assert.All(Both, w => Assert.Equal(new Vector3(1, 0, 1), In(s, w, () => Turret().transform.position)));
         Assert.DoesNotContain("Structure", Screen(s, "bob show Grid"));
-        Play(s, "wait 2");
+        Play(s, "wait 0.9");
         Walk(s, "bob", 0, 2);
         Assert.Contains("Price \"30 $\"", Screen(s, "bob show TurretCard"));
+        Play(s, "bob click TurretCard");
+        Walk(s, "bob", 0, -2);
+        Assert.All(Both, w => Assert.Equal(2, In(s, w, () => GameObject.FindGameObjectsWithTag("Turret").Length)));
     }
 
     [Fact]
@@ -217,6 +220,29 @@ public class ShopTests : Players
         Assert.Equal(5, In(s, "bob", () => Me().playerCoins));
         Assert.False(Shows(s, "bob", "MechanicShop"));
         Assert.False(Shows(s, "bob", "ReviveNotice"));
+    }
+
+    [Fact]
+    public void Revive_OfTwoTeammatesTheDownedOneIsRevived_GameOverWaitsForAll()
+    {
+        var s = Start("alice", "bob", "carol");
+        foreach (var w in new[] { "bob", "alice", "carol" })
+            Play(s, $"{w} click LobbyButton; {w} type RoomSizeInput 3; {w} click {(w == "bob" ? "Mechanic" : "Defender")}Button; wait 0.2");
+        Play(s, "wait 4");
+        var mates = In(s, "bob", () => GameObject.FindGameObjectsWithTag("Player").Select(p => p.GetComponent<PhotonView>()).Where(v => !v.IsMine).Select(v => v.ViewID).ToArray());
+        Func<int, PlayerController> pc = id => PhotonView.Find(id).GetComponent<PlayerController>();
+        void Down(params int[] ids) { foreach (var w in new[] { "alice", "bob", "carol" }) foreach (var id in ids) In(s, w, () => pc(id).Health = 0); }
+        // The first teammate listed in Bob's world is downed, the last stands.
+        Down(mates[0]);
+        Play(s, "wait 0.1");
+        Assert.True(Shows(s, "bob", "ReviveNotice"));
+        Walk(s, "bob", 0, 5.5f);
+        Coins(s, "bob", 20);
+        Play(s, "wait 0.1; bob click ReviveCard; wait 0.1");
+        Assert.Equal((true, true, 0), In(s, "bob", () => (pc(mates[0]).Alive, pc(mates[1]).Alive, Me().playerCoins)));
+        Down(mates[1], In(s, "bob", () => Me().GetComponent<PhotonView>().ViewID));
+        Play(s, "wait 0.1");
+        Assert.False(Shows(s, "bob", "GameOver"));
     }
 
     [Fact]
