@@ -108,16 +108,16 @@ public class Card : MonoBehaviour
     void UpdateCard()
     {
         cardNameObject.GetComponent<Text>().text = cardName;
-        cardPriceObject.GetComponent<Text>().text = (cardPrice + " $").ToString();
+        cardPriceObject.GetComponent<Text>().text = cardPrice + " $";
         cardDescriptionObject.GetComponent<Text>().text = cardDescription;
     }
     void MoneyChecker()
     {
-        GameObject PV = FindLocalPlayer();
+        GameObject localPlayer = FindLocalPlayer();
 
-        if (PV != null)
+        if (localPlayer != null)
         {
-            if (PV.GetComponent<PlayerController>().playerCoins >= cardPrice)
+            if (localPlayer.GetComponent<PlayerController>().playerCoins >= cardPrice)
             {
                 cardPriceObject.GetComponent<Text>().color = enoughMoney;
                 cardBuyable = true;
@@ -133,17 +133,17 @@ public class Card : MonoBehaviour
     // 1. Structures
     public void BoughtTurret()
     {
-        GameObject PV = FindLocalPlayer();
+        GameObject localPlayer = FindLocalPlayer();
 
-        if (PV != null)
+        if (localPlayer != null)
         {
-            if (PV.GetComponent<PlayerController>().playerCoins >= cardPrice)
+            if (localPlayer.GetComponent<PlayerController>().playerCoins >= cardPrice)
             {
-                PV.GetComponent<PlayerController>().gridState = "ReadyToPlace";
-                PV.GetComponent<PlayerController>().prefabName = turretPrefab.name;
-                PV.GetComponent<PlayerController>().spawnMargin = turretSpawnMargin;
+                localPlayer.GetComponent<PlayerController>().gridState = "ReadyToPlace";
+                localPlayer.GetComponent<PlayerController>().prefabName = turretPrefab.name;
+                localPlayer.GetComponent<PlayerController>().spawnMargin = turretSpawnMargin;
 
-                PV.GetComponent<PlayerController>().playerCoins -= cardPrice;
+                localPlayer.GetComponent<PlayerController>().playerCoins -= cardPrice;
                 UpdatePrice();
                 
                 ShopLink.GetComponent<IngameShop>().CloseShop();
@@ -164,18 +164,18 @@ public class Card : MonoBehaviour
     {
         if (cardInStock)
         {
-            GameObject PV = FindLocalPlayer();
+            GameObject localPlayer = FindLocalPlayer();
 
-            if (PV != null)
+            if (localPlayer != null)
             {
-                if (PV.GetComponent<PlayerController>().playerCoins >= cardPrice)
+                if (localPlayer.GetComponent<PlayerController>().playerCoins >= cardPrice)
                 {
                     cardInStock = false;
 
-                    PV.GetComponent<NetworkPlayerAttacks>().AttackDamage = 25f;
-                    PV.GetComponent<NetworkPlayerAttacks>().ProjectilePrefab = UpgradedShootingPrefab;
+                    localPlayer.GetComponent<NetworkPlayerAttacks>().AttackDamage = 25f;
+                    localPlayer.GetComponent<NetworkPlayerAttacks>().ProjectilePrefab = UpgradedShootingPrefab;
 
-                    PV.GetComponent<PlayerController>().playerCoins -= cardPrice;
+                    localPlayer.GetComponent<PlayerController>().playerCoins -= cardPrice;
 
                     ShopLink.GetComponent<IngameShop>().CloseShop();
                 }
@@ -194,17 +194,17 @@ public class Card : MonoBehaviour
     GameObject FindLocalPlayer()
     {
         GameObject[] allPlayers = GameObject.FindGameObjectsWithTag("Player");
-        GameObject getPV = null;
+        GameObject localPlayer = null;
 
         foreach (GameObject player in allPlayers)
         {
             if (player.GetComponent<PhotonView>().IsMine)
             {
-                getPV = player;
+                localPlayer = player;
             }
         }
 
-        return getPV;
+        return localPlayer;
     }
     
     void UpdatePrice()

@@ -19,7 +19,7 @@ public class Revive : MonoBehaviour {
 
     void Start()
     {
-        cardPriceObject.GetComponent<Text>().text = revivePrice + " $".ToString();
+        cardPriceObject.GetComponent<Text>().text = revivePrice + " $";
     }
 
     void Update()
