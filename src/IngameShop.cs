@@ -37,7 +37,7 @@ public class IngameShop : MonoBehaviour {
 
     void Update() {
         GameObject localPlayer = FindLocalPlayer();
-        GameObject isLocalPlayerRemotelyDead = FindLocalPlayer(true);
+        GameObject remotePlayer = FindLocalPlayer(true);
 
         if (localPlayer != null) {
             switch(localPlayer.GetComponent<PlayerController>().playerClass) {
@@ -65,8 +65,8 @@ public class IngameShop : MonoBehaviour {
             currentPlayer.GetComponent<PlayerController>().ToggleJoystick(false);
         }
 
-        if(isLocalPlayerRemotelyDead != null) {
-            bool Activate = !isLocalPlayerRemotelyDead.GetComponent<PlayerController>().Alive;
+        if(remotePlayer != null) {
+            bool Activate = !remotePlayer.GetComponent<PlayerController>().Alive;
 
             reviveNotification.SetActive(Activate);
             reviveButton_Defender.SetActive(Activate);
@@ -81,8 +81,8 @@ public class IngameShop : MonoBehaviour {
                 }
             }
             if (card.GetComponent<Revive>()) {
-                if(isLocalPlayerRemotelyDead != null) {
-                    if(isLocalPlayerRemotelyDead.GetComponent<PlayerController>().Alive == false) {
+                if(remotePlayer != null) {
+                    if(remotePlayer.GetComponent<PlayerController>().Alive == false) {
                         if(card.GetComponent<Revive>().buyable == true) {
                             validCards++;
                         }

@@ -33,11 +33,11 @@ public class Revive : MonoBehaviour {
 
     public void ReviveRemotePlayer() {
         GameObject localPlayer = FindLocalPlayer();
-        GameObject isLocalPlayerRemotelyDead = FindLocalPlayer(true);
+        GameObject remotePlayer = FindLocalPlayer(true);
         if(localPlayer != null) {
             if(localPlayer.GetComponent<PlayerController>().playerCoins >= revivePrice) {
-                if(isLocalPlayerRemotelyDead != null) {
-                    isLocalPlayerRemotelyDead.GetComponent<PlayerController>().Revive();
+                if(remotePlayer != null) {
+                    remotePlayer.GetComponent<PlayerController>().Revive();
                     localPlayer.GetComponent<PlayerController>().playerCoins -= revivePrice;
                     shopObject.GetComponent<IngameShop>().CloseShop();
                 }
