@@ -59,7 +59,7 @@ public class InteractibleController : Entity
     public bool showGlowWhenFriendly = false;
 
     // Encapsulation
-    bool flag = false;
+    bool countdownRunning = false;
     bool flag2 = false;
 
     // ================================ //
@@ -150,13 +150,13 @@ public class InteractibleController : Entity
                 }
 
                 // Count Down Effect
-                if (!flag)
+                if (!countdownRunning)
                 {
                     StartCoroutine(Singleton<Coroutines>.Instance.Countdown(healthLossOverTimePeriod, () =>
                     {
-                        flag = false;
+                        countdownRunning = false;
                     }));
-                    flag = true;
+                    countdownRunning = true;
 
                     // Repair Controller
                     if (mechanicInRadius)
@@ -213,13 +213,13 @@ public class InteractibleController : Entity
                 else
                 {
                     // Count Down Effect
-                    if (!flag)
+                    if (!countdownRunning)
                     {
                         StartCoroutine(Singleton<Coroutines>.Instance.Countdown(healthLossOverTimePeriod, () =>
                         {
-                            flag = false;
+                            countdownRunning = false;
                         }));
-                        flag = true;
+                        countdownRunning = true;
 
                         // Gradual Health Decrease
                         if (PhotonNetwork.IsMasterClient)
