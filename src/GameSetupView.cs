@@ -111,8 +111,8 @@ public class GameSetupView : MonoBehaviourPun, IPunObservable
             {
                 // The master still reads both values to keep the stream aligned, but discards them
                 // so its own wave state stays in charge.
-                var waveStartReadyBuffer = (bool)stream.ReceiveNext();
-                var currentWaveBuffer = (int)stream.ReceiveNext();
+                stream.ReceiveNext();
+                stream.ReceiveNext();
             }
             // Progress bar state is taken from whichever side writes, master included.
             nextWaveProgressBar.SetActive((bool)stream.ReceiveNext());
