@@ -19,7 +19,6 @@ public class GameTests : Players
     static int Count(string name) => World.Current.ActiveObjects().Count(g => g.name == name);
     static List<string> Texts(string name) => World.Current.ActiveObjects().Where(g => g.name == name).Select(g => g.GetComponent<TMPro.TextMeshPro>().text).ToList();
     static GameSetupView Waves => Get<GameSetupView>("WaveManager");
-    static void Do(Session s, string w, System.Action act) => In(s, w, () => { act(); return 0; });
 
     /// <summary>The master, Bob, places a prefab (with that health, if given); its ViewID.</summary>
     static int Spawn(Session s, string prefab, float x, float z, int health = 0) => In(s, "bob", () =>

@@ -37,6 +37,8 @@ public abstract class Players
         return value;
     }
 
+    protected static void Do(Session s, string name, Action act) => In(s, name, () => { act(); return 0; });
+
     /// <summary>Bob, a Mechanic, makes the room and is the master; Alice, a Defender, joins; both in the game.</summary>
     protected Session Game()
     {

@@ -26,7 +26,7 @@ public class ShopTests : Players
     static Color Preview() => GameObject.Find("Structure").GetComponent<MeshRenderer>().material.GetColor("_BaseColor");
     static Vector3 Cell() => GameObject.Find("Structure").transform.position;
     static void Coins(Session s, string who, int coins) => In(s, who, () => Me().playerCoins = coins);
-    static void All(Session s, Action act) { foreach (var w in Both) In(s, w, () => { act(); return 0; }); }
+    static void All(Session s, Action act) { foreach (var w in Both) Do(s, w, act); }
     static Vector3[] Potions() => GameObject.FindGameObjectsWithTag("Potion").Select(p => p.transform.position).ToArray();
     bool Shows(Session s, string who, string what) => !Screen(s, $"{who} show {what}").StartsWith("?");
 
@@ -254,7 +254,7 @@ public class ShopTests : Players
         In(s, "bob", () => Me().GetComponentInChildren<WeaponManager>().WeaponEnabled = false);
         Play(s, "wait 0.1");
         Assert.DoesNotContain("(Clone)\n", Screen(s, "bob show Mechanic(Clone)").Replace("\r", ""));
-        In(s, "bob", () => { var m = Me().GetComponentInChildren<WeaponManager>(); m.WeaponID = 1; return m.WeaponEnabled = true; });
+        Do(s, "bob", () => { var m = Me().GetComponentInChildren<WeaponManager>(); m.WeaponID = 1; m.WeaponEnabled = true; });
         Play(s, "wait 0.1");
         Assert.Matches("Model\r?\n +SawedOff\\(Clone\\)\r?\n +HealthBar", Screen(s, "bob show Mechanic(Clone)"));
     }
